@@ -24,7 +24,7 @@ namespace CrmHost
         public string MessageName { get; }
         public string PrimaryEntityName { get; }
         public Guid UserId { get; }
-        public Guid InitiatingUserId { get; }
+        public Guid InitiatingUserId { get; set; }
         public Guid CorrelationId { get; }
         public ParameterCollection InputParameters { get; } = new ParameterCollection();
         public ParameterCollection OutputParameters { get; } = new ParameterCollection();
