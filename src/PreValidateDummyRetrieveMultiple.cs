@@ -43,12 +43,15 @@ namespace CALRERA
 
             IPluginExecutionContext context = localContext.PluginExecutionContext;
 
-            // A call without a query is rejected before anything is saved or replaced.
+            // A call without a query, or whose query is not a QueryExpression, is rejected before
+            // anything is saved or replaced.
             if (context.InputParameters == null || !context.InputParameters.Contains("Query"))
                 throw new ArgumentNullException("REST Query missing.");
 
             // pull the query out of the input parameters
             QueryExpression incomingQuery = context.InputParameters["Query"] as QueryExpression;
+            if (incomingQuery == null)
+                throw new ArgumentException("REST Query must be a QueryExpression.");
             // store it as a shared variable for the post event
             context.SharedVariables.Add("RESTQuery", incomingQuery);
 

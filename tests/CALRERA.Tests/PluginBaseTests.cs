@@ -36,11 +36,14 @@ namespace CALRERA.Tests
         }
 
         [Fact]
-        public void ARetrieveMultipleWithoutAQueryFailsBeforeSavingAnything()
+        public void ARetrieveMultipleWithoutAQueryExpressionFailsBeforeSavingAnything()
         {
             PluginExecutionContext context = new PluginExecutionContext("RetrieveMultiple", "calrera_dummy", Guid.NewGuid()) { Stage = 10 };
 
             Assert.Throws<ArgumentNullException>(() => new PreValidateDummyRetrieveMultiple().Execute(Provider(context)));
+
+            context.InputParameters["Query"] = new QueryByAttribute("calrera_dummy");
+            Assert.Throws<ArgumentException>(() => new PreValidateDummyRetrieveMultiple().Execute(Provider(context)));
 
             Assert.Equal(0, context.SharedVariables.Count);
         }
