@@ -79,27 +79,25 @@ namespace CALRERA
             {
                 foreach (ConditionExpression condition in RESTQuery.Criteria.Filters[0].Conditions)
                 {
-                    var currentCondition = condition as ConditionExpression;
                     // Only the first value of a condition is used. The method is lower-cased, so
                     // "Ping" selects ping, while the input is kept as given. If the same attribute
                     // appears twice, the later condition wins.
-                    if (currentCondition.AttributeName == "calrera_name")
-                        method = currentCondition.Values[0].ToString().ToLower();
+                    if (condition.AttributeName == "calrera_name")
+                        method = condition.Values[0].ToString().ToLower();
 
-                    if (currentCondition.AttributeName == "calrera_val1")
-                        inputParameters = currentCondition.Values[0].ToString();
+                    if (condition.AttributeName == "calrera_val1")
+                        inputParameters = condition.Values[0].ToString();
                 }
             }
             else
             {
                 foreach (ConditionExpression condition in RESTQuery.Criteria.Conditions)
                 {
-                    var currentCondition = condition as ConditionExpression;
-                    if (currentCondition.AttributeName == "calrera_name")
-                        method = currentCondition.Values[0].ToString().ToLower();
+                    if (condition.AttributeName == "calrera_name")
+                        method = condition.Values[0].ToString().ToLower();
 
-                    if (currentCondition.AttributeName == "calrera_val1")
-                        inputParameters = currentCondition.Values[0].ToString();
+                    if (condition.AttributeName == "calrera_val1")
+                        inputParameters = condition.Values[0].ToString();
                 }
             }
             RESTQuery = null;
