@@ -59,7 +59,7 @@ namespace CALRERA
                       GetService(typeof(IOrganizationServiceFactory));
                 // Service calls made through this run as the context's UserId, so the placeholder
                 // created by checkdummy is subject to that user's permissions.
-                this.OrganizationService = factory.CreateOrganizationService((Guid)this.
+                this.OrganizationService = factory.CreateOrganizationService(this.
                       PluginExecutionContext.UserId);
             }
 
