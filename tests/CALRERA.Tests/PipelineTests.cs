@@ -5,8 +5,9 @@ using Xunit;
 
 namespace CALRERA.Tests
 {
-    // One test a job, through the stand-in's organization service with the four steps registered.
-    public class JobTests
+    // Each action and each refusal, requested through the stand-in's organization service with the
+    // four steps registered.
+    public class PipelineTests
     {
         private readonly OrganizationService service = Program.CreateServer();
 
